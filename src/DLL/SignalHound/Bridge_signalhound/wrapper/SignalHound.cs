@@ -86,7 +86,7 @@ public class SignalHound
         this.minTrace = new float[sweepLength];
         this.maxTrace = new float[sweepLength];
 
-        this.headerTrace = Encoding.ASCII.GetBytes("#" + (this.numberOfPoints * 4).ToString()!.Length + (this.numberOfPoints * 4).ToString());
+        this.headerTrace = Encoding.ASCII.GetBytes("#" + (this.numberOfPoints * 4).ToString().Length + (this.numberOfPoints * 4).ToString());
         this.traceArray = new byte[this.headerTrace.Length + 4 * this.numberOfPoints + 1];
         this.headerTrace.CopyTo(this.traceArray, 0);
         this.traceArray[this.traceArray.Length - 1] = 10; //NEWLINE CHARACTER
@@ -102,28 +102,28 @@ public class SignalHound
     public string GetSpan(Boolean simple=false)
     {
         if(simple)
-            return this.currentSpan!.ToString()!;
+            return this.currentSpan.ToString();
         return Utils.GetTransformedValue(this.currentSpan);
     }
 
     public string GetCenter(Boolean simple=false)
     {
         if (simple)
-            return this.currentCenter!.ToString()!;
+            return this.currentCenter.ToString();
         return Utils.GetTransformedValue(this.currentCenter);
     }
 
     public string GetStart(Boolean simple=false)
     {
         if (simple)
-            return this.currentStart!.ToString()!;
+            return this.currentStart.ToString();
         return Utils.GetTransformedValue(this.currentStart);
     }
 
     public string GetStop(Boolean simple=false)
     {
         if (simple)
-            return this.currentStop!.ToString()!;
+            return this.currentStop.ToString();
         return Utils.GetTransformedValue(this.currentStop);
     }
 
@@ -136,20 +136,20 @@ public class SignalHound
     public string GetRBW(Boolean simple=false)
     {
         if (simple)
-            return this.currentRbw!.ToString()!;
+            return this.currentRbw.ToString();
         return Utils.GetTransformedValue(this.currentRbw);
     }
 
     public string GetVBW(Boolean simple=false)
     {
         if (simple)
-            return this.currentVbw!.ToString()!;
+            return this.currentVbw.ToString();
         return Utils.GetTransformedValue(this.currentVbw);
     }
 
     public string GetAtt()
     {
-        return this.currentAttenuation!.ToString()!;
+        return this.currentAttenuation.ToString();
     }
 
     public byte[] GetTrace()
@@ -193,7 +193,7 @@ public class SignalHound
             ["SweepTime"] = "0.001"
         };
 
-        foreach (string line in File.ReadLines(this.inipath!))
+        foreach (string line in File.ReadLines(this.inipath))
         {
             if (line.StartsWith("[Sweep]"))
                 sweepSection = true;
