@@ -203,7 +203,6 @@ public class SignalHound
 
             if (sweepSection)
             {
-                if (line.StartsWith("Start=")) sweepSection = true;
                 foreach (string key in content.Keys)
                     if (Save.AddToDict(key, line, ref content)) break;
             }     
