@@ -18,7 +18,7 @@ public partial class MainWindow : Window
 {
     private SignalHound signalHound;
     private BackGroundThread backGroundThread;
-    private HelpWindow? helpWindows;
+    private HelpWindow? helpWindow;
     private Popup? popup;
 
     public MainWindow()
@@ -224,16 +224,16 @@ public partial class MainWindow : Window
 
     public void Help_Click(object Sender, RoutedEventArgs e)
     {
-        if(helpWindows == null)
+        if(helpWindow == null)
         {
-            helpWindows = new HelpWindow();
-            helpWindows.Closing += OnHelpClosed;
-            helpWindows.Show();
+            helpWindow = new HelpWindow();
+            helpWindow.Closing += OnHelpClosed;
+            helpWindow.Show();
         }
     }
 
     public void OnHelpClosed(object sender, EventArgs e)
     {
-        helpWindows = null;
+        helpWindow = null;
     }
 }
